@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace KnobsterToMelbetraAaoBridge
+{
+    public partial class App : Application
+    {
+    }
+}
