@@ -193,9 +193,9 @@ namespace KnobsterToMelbetraAaoBridge
                             case KnobsterEvent.KNOBSTER_EVENT_CHANNEL:
                                 {
                                     SByte temp = MainWindow.libknobster_get_channel(myKnobster);
-                                    // Only values above 0 are applied, so a reported 0 never
-                                    // switches the channel back to A.
-                                    if (temp > 0)
+                                    // Every known channel, 0 (A) included, is applied; -1
+                                    // (unknown) keeps the current one.
+                                    if (temp >= 0)
                                     {
                                         btn.chn = temp;
                                         tbChannel.Text = ((char)(((int)'A') + btn.chn)).ToString();

@@ -1,0 +1,6 @@
+namespace KnobsterToMelbetraAaoBridge.JSON
+{
+    public class SimVar
+    {
+    }
+}
