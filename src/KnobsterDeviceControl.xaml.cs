@@ -175,7 +175,7 @@ namespace KnobsterToMelbetraAaoBridge
 
                 KnobsterEvent ev = KnobsterEvent.KNOBSTER_EVENT_ERROR_NO_RESPONSE;
                 // The queue is drained until NO_EVENT, so several turns between ticks are all
-                // forwarded in one tick.
+                // forwarded in one tick; not connected or initializing ends the tick.
                 while (myKnobster != IntPtr.Zero)
                 {
                     ev = (KnobsterEvent)MainWindow.libknobster_poll(myKnobster);
@@ -188,7 +188,7 @@ namespace KnobsterToMelbetraAaoBridge
                         {
                             case KnobsterEvent.KNOBSTER_EVENT_NOT_CONNECTED:
                             case KnobsterEvent.KNOBSTER_EVENT_INITIALIZING:
-                                break;
+                                return;
 
                             case KnobsterEvent.KNOBSTER_EVENT_CHANNEL:
                                 {

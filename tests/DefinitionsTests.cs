@@ -42,6 +42,17 @@ namespace KnobsterToMelbetraAaoBridge.Tests
             Assert.True(profile.ForceKeyUp);
         }
 
+        [Fact]
+        public void FailedWriteXmlKeepsTheSettings()
+        {
+            profile.WebApiID = 901;
+            profile.configFile = Path.GetTempPath();
+
+            profile.WriteXML();
+
+            Assert.Equal(901, profile.WebApiID);
+        }
+
         [Theory]
         [InlineData(null)]
         [InlineData("<Parameters><webApiPort>not a number")]

@@ -133,8 +133,6 @@ namespace KnobsterToMelbetraAaoBridge.Settings
             catch (Exception ex)
             {
                 logIt("Error writing config file: " + ex.Message);
-                // After a failed write parameters is null, so any later property access throws.
-                parameters = null;
             }
         }
 

@@ -22,14 +22,16 @@ namespace KnobsterToMelbetraAaoBridge.Settings
         }
 
         /// <summary>
-        /// int.Parse throws on an empty field, since the input filter still allows deletions; the
-        /// changes take effect on the next send, without restarting.
+        /// An empty or too large number keeps its current value, since the input filter still
+        /// allows deletions; the changes take effect on the next send, without restarting.
         /// </summary>
         private void bSave_Click(object sender, RoutedEventArgs e)
         {
-            Definitions.Instance.WebApiID = int.Parse(tbDevId.Text);
+            if (int.TryParse(tbDevId.Text, out int id))
+                Definitions.Instance.WebApiID = id;
             Definitions.Instance.WebApiIP = tbWebAddress.Text;
-            Definitions.Instance.WebApiPort = int.Parse(tbWebPort.Text);
+            if (int.TryParse(tbWebPort.Text, out int port))
+                Definitions.Instance.WebApiPort = port;
             // One of the two radio buttons is always checked from the constructor, so the cast
             // cannot see null.
             Definitions.Instance.ForceKeyUp = (bool)rbForceOn.IsChecked;
