@@ -62,7 +62,7 @@ namespace KnobsterToMelbetraAaoBridge
             btn.dev = profile.WebApiID;
             btn.chn = channelId;
             // Channel 0 shows as A; channel 15 shows as P.
-            tbChannel.Text = ((char)(((int)'A') + btn.chn)).ToString();
+            tbChannel.Text = ((char)('A' + btn.chn)).ToString();
 
             apiTimer = new DispatcherTimer();
             // Starts as a five-second probe interval until the web interface answers.
@@ -198,7 +198,7 @@ namespace KnobsterToMelbetraAaoBridge
                                     if (temp >= 0)
                                     {
                                         btn.chn = temp;
-                                        tbChannel.Text = ((char)(((int)'A') + btn.chn)).ToString();
+                                        tbChannel.Text = ((char)('A' + btn.chn)).ToString();
                                     }
                                     // Returns instead of breaking, so events still queued wait
                                     // until the next tick.
@@ -350,7 +350,7 @@ namespace KnobsterToMelbetraAaoBridge
                 }
             }
 
-            tbChannel.Text = ((char)(((int)'A') + btn.chn)).ToString();
+            tbChannel.Text = ((char)('A' + btn.chn)).ToString();
         }
 
         private void cbForceKU_Click(object sender, RoutedEventArgs e)
