@@ -154,7 +154,7 @@ namespace KnobsterToMelbetraAaoBridge
                         apiConnected = true;
                         HandleLed(iPressed, true);
                     }
-                    catch (Exception ex)
+                    catch
                     {
                         // Unreachable web interface: wait for the next five-second probe.
                         return;

@@ -139,8 +139,7 @@ namespace KnobsterToMelbetraAaoBridge
             {
                 // The channel starts equal to the device index, so device 0 sends on A and device
                 // 1 on B.
-                int id = i;
-                KnobsterDeviceControl kdc = new KnobsterDeviceControl(knobsters[i], i, id);
+                KnobsterDeviceControl kdc = new KnobsterDeviceControl(knobsters[i], i, i);
                 devicePanel.Children.Add(kdc);
             }
 
@@ -173,7 +172,7 @@ namespace KnobsterToMelbetraAaoBridge
                     apiConnected = true;
                 }
             }
-            catch (Exception ex)
+            catch
             {
                 if (apiConnected)
                 {

@@ -44,7 +44,7 @@ namespace KnobsterToMelbetraAaoBridge.Settings
             {
                 // Each typed piece of text is rejected unless it parses as an integer; pasted text
                 // bypasses this filter.
-                int i = int.Parse(e.Text);
+                int.Parse(e.Text);
             }
             catch
             {
@@ -56,7 +56,7 @@ namespace KnobsterToMelbetraAaoBridge.Settings
         {
             try
             {
-                int i = int.Parse(e.Text);
+                int.Parse(e.Text);
             }
             catch
             {
