@@ -192,12 +192,12 @@ namespace KnobsterToMelbetraAaoBridge
 
                             case KnobsterEvent.KNOBSTER_EVENT_CHANNEL:
                                 {
-                                    SByte temp = MainWindow.libknobster_get_channel(myKnobster);
+                                    SByte channel = MainWindow.libknobster_get_channel(myKnobster);
                                     // Every known channel, 0 (A) included, is applied; -1
                                     // (unknown) keeps the current one.
-                                    if (temp >= 0)
+                                    if (channel >= 0)
                                     {
-                                        btn.chn = temp;
+                                        btn.chn = channel;
                                         tbChannel.Text = ((char)('A' + btn.chn)).ToString();
                                     }
                                     // Returns instead of breaking, so events still queued wait
@@ -319,8 +319,8 @@ namespace KnobsterToMelbetraAaoBridge
         private void SendRequest(HttpWebRequest rq, HttpWebResponse rsp)
         {
             // Example with defaults on channel B pressing: dev=772&chn=1&btn=1&bval=127.
-            string temp = "dev=" + btn.dev.ToString() + "&chn=" + btn.chn.ToString() + "&btn=" + btn.btn.ToString() + "&bval=" + btn.bval.ToString();
-            string url = "http://" + profile.WebApiIP + ":" + profile.WebApiPort.ToString() + "/webapi?" + temp;
+            string query = "dev=" + btn.dev.ToString() + "&chn=" + btn.chn.ToString() + "&btn=" + btn.btn.ToString() + "&bval=" + btn.bval.ToString();
+            string url = "http://" + profile.WebApiIP + ":" + profile.WebApiPort.ToString() + "/webapi?" + query;
 
             rq = (HttpWebRequest)WebRequest.Create(url);
             rq.Method = "GET";
